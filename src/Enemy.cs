@@ -337,9 +337,8 @@ public class Enemy : MonoBehaviour
         {
             Quaternion rot = Quaternion.FromToRotation(myTransform.up, hit.normal)
                 * myTransform.rotation;
-            // Keeps pitch and yaw from the ground-aligned rotation; the third value is the
-            // quaternion's z component, not an angle.
-            rot.eulerAngles = new Vector3(rot.eulerAngles.x, rot.eulerAngles.y, myTransform.rotation.z);
+            // Keeps pitch and yaw from the ground-aligned rotation and the animal's own roll.
+            rot.eulerAngles = new Vector3(rot.eulerAngles.x, rot.eulerAngles.y, myTransform.eulerAngles.z);
             myTransform.rotation = Quaternion.Lerp(myTransform.rotation, rot, Time.deltaTime * 4.0f);
         }
     }
@@ -508,6 +507,8 @@ public class Enemy : MonoBehaviour
                 }
                 else
                 {
+                    bloodEffect.SetActive(true);
+                    StartCoroutine(StopBlood());
                     // At 35 health or below the bar turns red; it is set only once.
                     if (health <= 35)
                     {

@@ -25,6 +25,7 @@ public class EnemyGenerator : MonoBehaviour
 
     private int maxEnemies;
     private int totalEnemies;
+    private float searchTime;
 
     private List<Enemy> enemyList;
 
@@ -65,8 +66,9 @@ public class EnemyGenerator : MonoBehaviour
     private Enemy GetEnemyToAdd()
     {
         // Rolls a type and falls back to other rolled types until a free pooled enemy matches, or
-        // returns null once no type is found.
+        // returns null once no type is found within the search's budget.
         Enemy enemyToAdd = null;
+        searchTime = 0.0f;
         Constants.EnemyType type = GetEnemyTypeToAdd(Constants.EnemyType.kEnemyNone);
         bool continueL = true;
         do
@@ -99,7 +101,6 @@ public class EnemyGenerator : MonoBehaviour
     private Constants.EnemyType GetEnemyTypeToAdd(Constants.EnemyType oldType)
     {
         Constants.EnemyType type = Constants.EnemyType.kEnemyNone;
-        float time = 0.0f;
         do
         {
             // n runs from 1 to maxEnemies, and types are picked by fixed bands of n up to 36;
@@ -142,13 +143,13 @@ public class EnemyGenerator : MonoBehaviour
             {
                 type = Constants.EnemyType.kEnemySheepDog;
             }
-            // The roll repeats until it differs from oldType, giving up after about 0.24 s of
-            // frame time. Time.deltaTime does not grow inside the loop, so the limit is a count of
-            // tries.
-            time += Time.deltaTime;
+            // The roll repeats until it differs from oldType; the whole search of one GetEnemyToAdd
+            // gives up after about 0.24 s of frame time. Time.deltaTime does not grow inside the
+            // loop, so the limit is a count of tries.
+            searchTime += Time.deltaTime;
             float valueToCheck = 0.12f;
             valueToCheck *= 2.0f;
-            if (time > valueToCheck)
+            if (searchTime > valueToCheck)
             {
                 type = Constants.EnemyType.kEnemyNone;
                 break;
