@@ -49,9 +49,9 @@ public class Program
             {
                 e.GetComponentInChildren<EnemyRenderer>().gameObject.SendMessage("OnBecameInvisible");
             }
-            if (frame % 10 == 0 && scene.gameController.CanInteract)
+            if (frame % 25 == 0 && scene.gameController.CanInteract)
             {
-                PlayerActs(scene.player.transform, alive, frame % 25 == 0);
+                PlayerActs(scene.player.transform, alive);
             }
             if (frame % 50 == 0)
             {
@@ -63,8 +63,8 @@ public class Program
         }
     }
 
-    // Provokes the animals within 70 units and, every half second, shoots the nearest one.
-    private static void PlayerActs(Transform player, List<Enemy> alive, bool shoots)
+    // Every half second: provokes the animals within 70 units and shoots the nearest one within 25.
+    private static void PlayerActs(Transform player, List<Enemy> alive)
     {
         foreach (Enemy e in alive.Where(e => Vector3.Distance(e.transform.position, player.position) < 70.0f))
         {
@@ -75,7 +75,7 @@ public class Program
             }
         }
         Enemy target = alive.OrderBy(e => Vector3.Distance(e.transform.position, player.position)).FirstOrDefault();
-        if (shoots && target && Vector3.Distance(target.transform.position, player.position) < 70.0f)
+        if (target && Vector3.Distance(target.transform.position, player.position) < 25.0f)
         {
             target.ApplyDamage(20);
         }

@@ -142,14 +142,20 @@ public class Rigidbody : Component
     private HashSet<Collider> touching = new HashSet<Collider>();
 
     internal override void Cloned() => touching = new HashSet<Collider>();
-    // One fixed step: moves by velocity on the free axes, stopping at the face of a solid box it
-    // would newly enter, then sends the contact messages.
+    // One fixed step: friction with what it touches (Unity's default, 0.6 under 9.81 gravity) slows
+    // it; it moves by velocity on the free axes, stopping at the face of a solid box it would newly
+    // enter; then the contact messages.
     internal void Step(List<(Collider collider, Bounds box)> solids)
     {
         Collider own = collider;
         if (!gameObject.activeInHierarchy || own == null)
         {
             return;
+        }
+        if (touching.Count > 0)
+        {
+            Vector3 slide = new Vector3(velocity.x, 0f, velocity.z);
+            velocity -= slide.normalized * System.Math.Min(slide.magnitude, 0.6f * 9.81f * Time.deltaTime);
         }
         Bounds box = own.bounds;
         for (int i = 0; i < 3; i++)
