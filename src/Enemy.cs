@@ -161,6 +161,7 @@ public class Enemy : MonoBehaviour
         }
         else
         {
+            CancelInvoke("DecreasePlayerHealth");
             BecomeSafe();
         }
     }
@@ -347,6 +348,7 @@ public class Enemy : MonoBehaviour
 	{
         energyBar.gameObject.SetActive(false);
 		state = Constants.EnemyState.kEnemyDead;
+        CancelInvoke("CheckForRemoval");
         myRigidbody.velocity = Vector3.zero;
         myRigidbody.constraints = RigidbodyConstraints.FreezeAll;
         if(deathSource && shouldPlaySound)

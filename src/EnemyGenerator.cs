@@ -212,7 +212,6 @@ public class EnemyGenerator : MonoBehaviour
                     AddEnemy(dir[m], areInitialOnes, additionValue[m], null);
                 }
             }
-            totalEnemies += addUnit;
         }
     }
     //Determines how far the enemy is placed from the player
@@ -258,6 +257,7 @@ public class EnemyGenerator : MonoBehaviour
             enemy.gameObject.SetActive(true);
             enemy.transform.position = placementVector;
             enemy.Init();
+            totalEnemies++;
         }
     }
 

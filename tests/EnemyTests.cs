@@ -266,6 +266,15 @@ public class EnemyTests
         wolf.transform.position = new Vector3(20.5f, 0.0f, 0.0f);
         Loop.Run(1);
         Assert.True(wolf.CanProvoke());
+        // A damage tick out of range calms it too, and once provoked again it runs on.
+        Provoke(wolf).transform.position = new Vector3(4.0f, 0.0f, 0.0f);
+        Loop.Run(2);
+        wolf.transform.position = new Vector3(15.0f, 0.0f, 0.0f);
+        Loop.Run(25);
+        Assert.True(wolf.CanProvoke());
+        Provoke(wolf);
+        Loop.Run(25);
+        Assert.False(wolf.CanProvoke());
     }
 
     [Fact]
@@ -283,13 +292,13 @@ public class EnemyTests
     public void HuntWithoutKillsStopsPlacingAtTheMaximumAndNeverFreezes()
     {
         // With seed 2 a group is larger than the animals left free; the search must give up at once,
-        // and the count of places tried stays at the maximum when one animal comes back.
+        // and an animal that comes back frees its place in the count and is placed again.
         Hunt(seed: 2);
         Assert.True(Task.Run(() => Loop.Run(100 * 50)).Wait(30000));
         Enemy[] placed = InPlay();
         placed[0].ApplyDamage(1000);
         Body(placed[0]).SendMessage("OnBecameInvisible");
         Assert.True(Task.Run(() => Loop.Run(30 * 50)).Wait(30000));
-        Assert.Equal(placed.Length - 1, InPlay().Length);
+        Assert.Equal(placed.Length, InPlay().Length);
     }
 }
