@@ -105,8 +105,8 @@ public class Enemy : MonoBehaviour
     //Actions
     private void CheckForAttack()
     {
-        float f = Vector3.Distance(myTransform.position, playerTransform.position);
-        if (f <= distanceCheckValue)
+        float distance = Vector3.Distance(myTransform.position, playerTransform.position);
+        if (distance <= distanceCheckValue)
         {
             if (state != Constants.EnemyState.kEnemyAttacking)
             {
@@ -133,7 +133,7 @@ public class Enemy : MonoBehaviour
             {
                 // Once attacking, the enemy only gives up past twice the attack range, so the
                 // player moving near the edge does not flip it in and out of attacking.
-                if(f >= distanceCheckValue * 2.0f)
+                if(distance >= distanceCheckValue * 2.0f)
                 {
                     CancelInvoke("DecreasePlayerHealth");
                     BecomeSafe();
@@ -150,9 +150,9 @@ public class Enemy : MonoBehaviour
     {
         // Distance and state are checked again on each repeat, because the player may have moved
         // out of range since the attack started.
-        float f = Vector3.Distance(myTransform.position, playerTransform.position);
+        float distance = Vector3.Distance(myTransform.position, playerTransform.position);
         KTPlayer player = playerTransform.GetComponent<KTPlayer>();
-        if (state == Constants.EnemyState.kEnemyAttacking && player.CanTakeDamage() && f <= distanceCheckValue)
+        if (state == Constants.EnemyState.kEnemyAttacking && player.CanTakeDamage() && distance <= distanceCheckValue)
         {
             //We do this because we have 2 hits per attack
             GameController.SharedController().ApplyPlayerDamage(damageValue / 2);
@@ -165,25 +165,25 @@ public class Enemy : MonoBehaviour
             BecomeSafe();
         }
     }
-    //IA collision detection and change directoin
+    //AI collision detection and change of direction
     private void CheckInFront()
     {
         RaycastHit hit;
-        float n = 0.0f;
+        float heightOffset = 0.0f;
         // The linecast starts above centre for small animals and below centre for the rest; Reset
         // moves lineCastEnd to the same height so the line stays level.
         if(isSmall)
         {
-            n = collider.bounds.extents.y / 2.0f * smallColliderMultiplier;  
+            heightOffset = collider.bounds.extents.y / 2.0f * smallColliderMultiplier;  
         }
         else
         {
-            n = (-collider.bounds.extents.y / 2.0f);
+            heightOffset = (-collider.bounds.extents.y / 2.0f);
         }
-        bool value = Physics.Linecast(new Vector3(collider.bounds.center.x, 
-            collider.bounds.center.y + n, collider.bounds.center.z), 
+        bool hasHit = Physics.Linecast(new Vector3(collider.bounds.center.x, 
+            collider.bounds.center.y + heightOffset, collider.bounds.center.z), 
             lineCastEnd.position, out hit);
-        if (value)
+        if (hasHit)
         {
             if (hit.transform.CompareTag("Player") || hit.transform.GetComponent<Enemy>()
                 || hit.transform.CompareTag("Terrain"))
@@ -219,13 +219,13 @@ public class Enemy : MonoBehaviour
     {
         if(!isSafe)
         {
-            float f = Vector3.Distance(myTransform.position, playerTransform.position);
-            float n = 100.0f;
+            float distance = Vector3.Distance(myTransform.position, playerTransform.position);
+            float maxDistance = 100.0f;
             if(canAttack)
             {
-                n = 30.0f;
+                maxDistance = 30.0f;
             }
-            if (f > n)
+            if (distance > maxDistance)
             {
                 BecomeSafe();
             }
@@ -243,9 +243,9 @@ public class Enemy : MonoBehaviour
             inAirTime += Time.deltaTime;
         }
 	}
-	private bool isPlayerOnLeft()
+	private bool IsPlayerOnLeft()
     {
-        if (myTransform.InverseTransformPoint(playerTransform.transform.position).x < 0.0f)
+        if (myTransform.InverseTransformPoint(playerTransform.position).x < 0.0f)
         {
             return true;
         }
@@ -273,7 +273,7 @@ public class Enemy : MonoBehaviour
         // is on.
         if (playerVector.y > 0.02f || playerVector.y < -0.02f)
         {
-            if (isPlayerOnLeft())
+            if (IsPlayerOnLeft())
             {
                 targetDir = myTransform.TransformDirection(new Vector3(0.4f, vecLocal.y, vecLocal.z));
             }
@@ -313,18 +313,18 @@ public class Enemy : MonoBehaviour
             //We do this to keep from the bug where the enemy jumps ocassionally
             if (this.inAirTime > 0.5f)
             {
-                float z = myRigidbody.velocity.z * 1;
+                float z = myRigidbody.velocity.z;
                 if (z > 0)
                 {
                     z *= -1;
                 }
-                Vector3 v = new Vector3(myRigidbody.velocity.x, z,
+                Vector3 velocity = new Vector3(myRigidbody.velocity.x, z,
                                         myRigidbody.velocity.z);
                 if(state != Constants.EnemyState.kEnemyRunning)
                 {
-                    v = new Vector3(0, -50, 0);
+                    velocity = new Vector3(0, -50, 0);
                 }
-                myRigidbody.velocity = v;
+                myRigidbody.velocity = velocity;
             }
 		}
 	}
@@ -437,20 +437,20 @@ public class Enemy : MonoBehaviour
         typeNumber = GameController.SharedController().GetEnemyTypeNumber(type);
         animation[runningAnimName].speed = runAnimSpeed;
         myRigidbody.constraints = RigidbodyConstraints.FreezeRotation;
-        float n = 0.0f;
+        float heightOffset = 0.0f;
         if(isSmall)
         {
-            n = collider.bounds.extents.y / 2.0f * smallColliderMultiplier;
+            heightOffset = collider.bounds.extents.y / 2.0f * smallColliderMultiplier;
         }
         else
         {
-            n = (-collider.bounds.extents.y / 2.0f);
+            heightOffset = (-collider.bounds.extents.y / 2.0f);
         }
         if(gameObject.GetComponentInChildren<Renderer>() && !gameObject.GetComponentInChildren<Renderer>().enabled)
         {
             gameObject.GetComponentInChildren<Renderer>().enabled = true;
         }
-        lineCastEnd.position = new Vector3(lineCastEnd.position.x, collider.bounds.center.y + n, lineCastEnd.position.z);
+        lineCastEnd.position = new Vector3(lineCastEnd.position.x, collider.bounds.center.y + heightOffset, lineCastEnd.position.z);
         gameObject.SetActive(false);
     }
 	/// <summary>
@@ -466,18 +466,18 @@ public class Enemy : MonoBehaviour
         energyBar.gameObject.SetActive(true);
         energyBar.SetValueMax(maxHealth);
         energyBar.SetValueCurrent(health);
-        EnergyBarToolkit.FilledRenderer3D filedBar = energyBar.gameObject.GetComponent<EnergyBarToolkit.FilledRenderer3D>();
-        filedBar.textureBarColor = Color.green;
-        int n = 5;
+        EnergyBarToolkit.FilledRenderer3D filledBar = energyBar.gameObject.GetComponent<EnergyBarToolkit.FilledRenderer3D>();
+        filledBar.textureBarColor = Color.green;
+        int removalInterval = 5;
         if(canAttack)
         {
-            n = 2;
+            removalInterval = 2;
         }
         if(!canTakeDamage)
         {
             energyBar.gameObject.SetActive(false);
         }
-        InvokeRepeating("CheckForRemoval", n, n);
+        InvokeRepeating("CheckForRemoval", removalInterval, removalInterval);
 	}
     /// <summary>
     /// Only running or attacking enemies are calmed; dead, free and idle ones are left as they are.
@@ -514,10 +514,10 @@ public class Enemy : MonoBehaviour
                     // At 35 health or below the bar turns red; it is set only once.
                     if (health <= 35)
                     {
-                        EnergyBarToolkit.FilledRenderer3D filedBar = energyBar.gameObject.GetComponent<EnergyBarToolkit.FilledRenderer3D>();
-                        if(filedBar.textureBarColor != Color.red)
+                        EnergyBarToolkit.FilledRenderer3D filledBar = energyBar.gameObject.GetComponent<EnergyBarToolkit.FilledRenderer3D>();
+                        if(filledBar.textureBarColor != Color.red)
                         {
-                            filedBar.textureBarColor = Color.red;
+                            filledBar.textureBarColor = Color.red;
                         }
                     }
                 }
