@@ -70,7 +70,7 @@ public class EnemyGenerator : MonoBehaviour
         Enemy enemyToAdd = null;
         searchTime = 0.0f;
         Constants.EnemyType type = GetEnemyTypeToAdd(Constants.EnemyType.kEnemyNone);
-        bool continueL = true;
+        bool keepSearching = true;
         do
         {
             for (int i = 0; i < enemyList.Count; i++)
@@ -83,7 +83,7 @@ public class EnemyGenerator : MonoBehaviour
             }
             if (enemyToAdd != null)
             {
-                continueL = false;
+                keepSearching = false;
             }
             else
             {
@@ -91,11 +91,11 @@ public class EnemyGenerator : MonoBehaviour
                 if(type == Constants.EnemyType.kEnemyNone)
                 {
                     enemyToAdd = null;
-                    continueL = false;
+                    keepSearching = false;
                 }
             }
         }
-        while (continueL);
+        while (keepSearching);
         return enemyToAdd;
     }
     private Constants.EnemyType GetEnemyTypeToAdd(Constants.EnemyType oldType)
@@ -147,9 +147,7 @@ public class EnemyGenerator : MonoBehaviour
             // gives up after about 0.24 s of frame time. Time.deltaTime does not grow inside the
             // loop, so the limit is a count of tries.
             searchTime += Time.deltaTime;
-            float valueToCheck = 0.12f;
-            valueToCheck *= 2.0f;
-            if (searchTime > valueToCheck)
+            if (searchTime > 0.24f)
             {
                 type = Constants.EnemyType.kEnemyNone;
                 break;
@@ -180,7 +178,6 @@ public class EnemyGenerator : MonoBehaviour
             }
             Vector3[] dir = new Vector3[addUnit];
             Vector2[] additionValue = new Vector2[addUnit];
-            int m = 0;
             dir[0] = -Vector3.forward;
             dir[1] = -Vector3.right;
             dir[2] = Vector3.right;
@@ -190,16 +187,16 @@ public class EnemyGenerator : MonoBehaviour
             if (addUnit > 3)
             {
                 dir[3] = Vector3.right;
-                Vector2 a = GetXAndZRandomAddValues(areInitialOnes);
-                additionValue[3] = new Vector2(a.x, -a.y);
+                Vector2 offset = GetXAndZRandomAddValues(areInitialOnes);
+                additionValue[3] = new Vector2(offset.x, -offset.y);
             }
             if (addUnit > 4)
             {
                 dir[4] = -Vector3.right;
-                Vector2 a = GetXAndZRandomAddValues(areInitialOnes);
-                additionValue[4] = new Vector2(-a.x, -a.y);
+                Vector2 offset = GetXAndZRandomAddValues(areInitialOnes);
+                additionValue[4] = new Vector2(-offset.x, -offset.y);
             }
-            for (m = 0; m < addUnit; m++)
+            for (int m = 0; m < addUnit; m++)
             {
                 if (Controller.GetGameType() == Constants.GameType.kGameTypeBattles)
                 {
@@ -217,15 +214,15 @@ public class EnemyGenerator : MonoBehaviour
     //Determines how far the enemy is placed from the player
     private float GetAddValue(bool areInitialOnes)
     {
-        float n = placementDifference;
-        n += Random.Range(10, 30);
+        float distance = placementDifference;
+        distance += Random.Range(10, 30);
         if (areInitialOnes)
         {
             // Initial groups are placed closer: 10 to 29 units are added, then up to 29 taken
             // away, so they can land at placementDifference or nearer.
-            n -= Random.Range(10, 30);
+            distance -= Random.Range(10, 30);
         }
-        return n;
+        return distance;
     }
     private Vector2 GetXAndZRandomAddValues(bool areInitialOnes)
     {
@@ -264,7 +261,7 @@ public class EnemyGenerator : MonoBehaviour
     //FUNCTIONS
     public void Init(Constants.ExtraType extra)
     {
-        enemyPool.transform.parent = transform.root.parent;
+        enemyPool.parent = transform.root.parent;
         maxEnemies = maxBear + maxSnake + maxWolf + maxOwl + maxFox + maxRabbit + maxPuma +
             maxSheepDog + maxChicken;
         totalEnemies = 0;
